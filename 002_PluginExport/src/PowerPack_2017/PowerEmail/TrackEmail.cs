@@ -1,0 +1,623 @@
+using System;
+using System.ServiceModel;
+using System.Net;
+using System.Collections.Generic;
+using Microsoft.Xrm.Sdk;
+using Microsoft.Xrm.Sdk.Query;
+using Microsoft.Xrm.Sdk.Messages;
+using Microsoft.Xrm.Sdk.Metadata.Query;
+using TelriNia.Xrm.Common;
+
+namespace TelriNia.Xrm.PowerPack.PowerEmail
+{
+    public class TrackEmail : IPlugin
+    {
+        private PluginLogger _Logger;
+
+        public TrackEmail()
+        {
+        }
+
+        public void Execute(IServiceProvider serviceProvider)
+        {
+            string sSubject = ""; 
+            Entity emailEntity = null;
+            IPluginExecutionContext context = (IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext));
+            IOrganizationServiceFactory serviceFactory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
+            IOrganizationService svc = serviceFactory.CreateOrganizationService(context.UserId);
+            ITracingService trace = (ITracingService)serviceProvider.GetService(typeof(ITracingService));
+            String org; String orgName;
+
+            try
+            {
+                org = context.OrganizationId.ToString(); orgName = context.OrganizationName;
+
+                _Logger = PluginLogger.CreateInstance(new PluginLoggerConfig()
+                {
+                    ConfigEntityName = "fnd_configsetting",
+                    ConfigPrimaryAttributeName = "fnd_name",
+                    ConfigValueAttributeName = "fnd_value",
+                    LogEntityName = "fnd_log",
+                    LogPrimaryAttributeName = "fnd_name",
+                    LogLevelAttributeName = "fnd_level",
+                    LogMessageAttributeName = "fnd_message"
+                }, svc, trace);
+
+                _Logger.Info(context.Depth.ToString());
+                _Logger.Info(context.MessageName.ToString());
+                _Logger.Info(context.Mode.ToString());
+
+                if (context.InputParameters.Contains("Target"))
+                {
+                    emailEntity = (Entity)context.InputParameters["Target"];
+                    if (emailEntity != null)
+                    {
+                        _Logger.Info("emailEntity != null");
+
+                        PowerPackConfig ppc = GetConfigurations(context, svc);
+                        if (!ppc.Success || !ppc.Registered || ppc.Expired)
+                        {
+                            emailEntity["subject"] = SubjectWithMessageTrack(emailEntity, ppc, svc);
+                            return;
+                        }
+
+                        if (emailEntity.Contains("subject"))
+                        {
+                            sSubject = (String)emailEntity.Attributes["subject"].ToString();
+                        }
+
+
+                        if (emailEntity.LogicalName == "email")
+                        {
+
+                            _Logger.Info("Email");
+
+                            if (context.MessageName.ToLower() == "create")
+                            {
+                                _Logger.Info("Create");
+                                processStringTag(emailEntity, ref sSubject, org, orgName, svc);
+                                emailEntity["subject"] = sSubject;
+
+                            }
+
+                            else if (context.MessageName.ToLower() == "update")
+                            {
+                                _Logger.Info("Update");
+
+                                if (context.Depth > 1 || emailEntity.Contains("statuscode")) return;
+
+                                Entity preImage = (Entity)context.PreEntityImages["EmailActivityUpdateImage"];
+                                processStringTag(preImage, emailEntity, ref sSubject, org, orgName, svc);
+
+                                emailEntity["subject"] = sSubject;
+                            }
+                        }
+                    }
+                }
+
+
+            }
+            catch (FaultException<OrganizationServiceFault> ex)
+            {
+                //Write to CRM Trace             
+                if (_Logger.IsErrorEnabled)
+                {
+                    _Logger.Error(ex.Detail.ToString());
+                }
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                //Write to CRM Trace             
+                if (_Logger.IsErrorEnabled)
+                {
+                    _Logger.Error(ex.Detail.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                //Write to CRM Trace             
+                if (_Logger.IsErrorEnabled)
+                {
+                    _Logger.Error(ex.Message);
+
+                }
+            }
+        }
+
+        private void processStringTag(Entity emailEntity, ref string sSubject, string org, string orgName, IOrganizationService svc)
+        {
+            try
+            {
+                string sId = "";
+                string prefix = "fnd_";
+                bool tracking = false;
+                EntityReference regardingRef = new EntityReference();
+
+                if (emailEntity != null)
+                {
+                    sId = emailEntity.Attributes["activityid"].ToString();
+                    if (emailEntity.Contains(prefix + "imctracking"))
+                    {
+                        tracking = (bool)emailEntity.Attributes[prefix + "imctracking"];
+                    }
+                    _Logger.Info(tracking.ToString());
+
+                    EntityCollection configs = GetDynamicsData(prefix, svc);
+                    _Logger.Info(configs.Entities.Count.ToString());
+
+                    string trkPrefix = "trk";
+                    string trkToken = "";
+                    string trackHost = "http://localhost:31330";
+                    string trackPage = "Bananaville.aspx";
+                    string trkImageText = "";
+                    string trkOpens = "";
+                    string trkLinks = "";
+                    string clickPage = "Redirect.aspx";
+                    string regardingPage = "Regarding.aspx";
+                    string trkRegardingText = "";
+                    string trkRegarding = "";
+                    string regardingType = "regarding";
+                    string configValue = GetConfigurations(svc);
+
+                    foreach (var c in configs.Entities)
+                    {
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "token")
+                            trkToken = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "imagetext")
+                            trkImageText = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "trackopens")
+                            trkOpens = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "tracklinks")
+                            trkLinks = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "regardingtext")
+                            trkRegardingText = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "regardingobject")
+                            trkRegarding = c.Attributes[prefix + "value"].ToString();
+                    }
+
+                    if (!(sSubject.Contains(trkToken) || tracking))
+                    {
+                        return;
+                    }
+
+                    _Logger.Info("Tracking enabled");
+
+                    EntityCollection recipients = (EntityCollection)emailEntity.Attributes["to"];
+                    if (recipients.TotalRecordCount > 1)
+                        throw new Exception("Only one recipient can be tracked.");
+
+                    foreach (var party in recipients.Entities)
+                    {
+                        if (party.Contains("partyid"))
+                        {
+                            string partyType = ((EntityReference)party.Attributes["partyid"]).LogicalName.ToLower();
+                            if (partyType != "contact" && partyType != "lead" && partyType != "account" && partyType != "systemuser")
+                                throw new Exception("Tracked emails can only be sent to contacts, leads, accounts or users.");
+                        }
+                    }
+
+                    if (emailEntity.Contains("regardingobjectid"))
+                    {
+                        regardingRef = (EntityReference)emailEntity.Attributes["regardingobjectid"];
+                    }
+
+                    if (trkOpens == "true" && trkToken != "" && trackHost != "" && trackPage != "")
+                    {
+                        string trkQuery = "?dt=" + System.Uri.EscapeDataString(configValue) + "&id=" + sId;
+                        string regardingQuery = trkQuery + "&t=" + regardingType;
+
+                        if (sSubject.Contains(trkToken))
+                        {
+                            _Logger.Info("2.Before - Insert Image Tag");
+                            sSubject = sSubject.Replace(trkToken, "<img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />");
+                        }
+                        else if (tracking)
+                        {
+                            _Logger.Info("3.Insert Image Tag");
+                            sSubject = sSubject + "<br /><img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />";
+                        }
+
+                        _Logger.Info(sSubject);
+
+                        if (trkLinks == "true" && clickPage != "" && trackHost != "")
+                        {
+                            sSubject = Encapsulate(sSubject, trackHost + "/" + clickPage, org, sId, orgName, configValue, svc);
+                        }
+
+                        _Logger.Info(sSubject);
+
+                        if (regardingRef != null && (regardingRef.LogicalName == "lead" || regardingRef.LogicalName == "opportunity" || regardingRef.LogicalName == "incident"))
+                        {
+                            if (regardingPage != "" && trackHost != "" && trkRegarding != "")
+                            {
+                                sSubject = sSubject + "<br /><a title=\"" + trkRegarding + "\" href=\"" + trackHost + "/" + regardingPage + regardingQuery + "\">" + trkRegardingText + "</a>";
+                            }
+                        }
+                    }
+                }
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        private EntityCollection GetDynamicsData(String strEntity, IOrganizationService service)
+        {
+            try
+            {
+                ConditionExpression accountNameCondition = new ConditionExpression();
+                accountNameCondition.AttributeName = "fnd_name";
+                accountNameCondition.Operator = ConditionOperator.BeginsWith;
+                accountNameCondition.Values.Add("trk");
+
+                FilterExpression FilterExpression = new FilterExpression();
+                FilterExpression.AddCondition(accountNameCondition);
+
+                QueryExpression QryObj = new QueryExpression("fnd_configsetting");
+
+                QryObj.ColumnSet.AddColumns(new string[] { "fnd_name", "fnd_value" });
+                QryObj.Criteria = FilterExpression;
+
+                EntityCollection entityResults = service.RetrieveMultiple(QryObj);
+
+                return entityResults;
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        private string Encapsulate(string strBody, string strRow, string org, string trackLink, string orgName, string configValue, IOrganizationService svc)
+        {
+            try
+            {
+                int iPos = 0;
+                while (strBody.ToLower().IndexOf("href=", iPos) >= iPos) //once an instance found.
+                {
+                    iPos = strBody.IndexOf("href=", iPos + 1);
+                    if (iPos < 0) break;
+
+                    string quote = strBody.Substring(iPos + 5, 1);
+
+                    if (quote == "\"" || quote == "'")
+                    {
+                        _Logger.Info(quote);
+
+                        int posEnd = strBody.IndexOf(quote, iPos + 6);
+
+                        _Logger.Info((iPos + 6).ToString() + "," + (posEnd - iPos - 6).ToString());
+                        string body = System.Net.WebUtility.HtmlDecode(strBody.Substring(iPos + 6, posEnd - iPos - 6));
+                        _Logger.Info("body:" + body);
+
+                        if (!body.ToLower().Contains("mailto:"))
+                        {
+                            string newBody = strBody.Remove(iPos + 6, posEnd - iPos - 6);
+
+                            string strLink = string.Empty;
+                            strLink = System.Uri.EscapeDataString(configValue);
+                            _Logger.Info("encode:" + System.Uri.EscapeDataString(body));
+                            string link = System.Net.WebUtility.HtmlEncode(strRow + "?dt=" + strLink + "&id=" + trackLink + "&url=" + UrlHelper.Encode(body));
+                            _Logger.Info("link:" + link);
+                            newBody = newBody.Insert(iPos + 6, link);
+                            strBody = newBody;
+                        }
+                    }
+                }
+
+                return strBody;
+
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        private string EncapsulateLead(string strBody, string strRow, string org, string trackLink, string orgName, string configValue, IOrganizationService svc)
+        {
+            try
+            {
+                int iPos = 0;
+                while (strBody.ToLower().IndexOf("href=", iPos) >= iPos) //once an instance found.
+                {
+                    iPos = strBody.IndexOf("href=", iPos + 1);
+                    if (iPos < 0) break;
+
+                    string quote = strBody.Substring(iPos + 5, 1);
+
+                    if (quote == "\"" || quote == "'")
+                    {
+                        _Logger.Info(quote);
+
+                        int posEnd = strBody.IndexOf(quote, iPos + 6);
+
+                        _Logger.Info((iPos + 6).ToString() + "," + (posEnd - iPos - 6).ToString());
+                        string body = System.Net.WebUtility.HtmlDecode(strBody.Substring(iPos + 6, posEnd - iPos - 6));
+                        _Logger.Info("body:" + body);
+                        if (!body.Contains("this.href"))
+                        {
+                            if (!body.ToLower().Contains("mailto:"))
+                            {
+                                string newBody = strBody.Remove(iPos + 6, posEnd - iPos - 6);
+
+                                string strLink = string.Empty;
+                                strLink = System.Uri.EscapeDataString(configValue);
+                                _Logger.Info("encode:" + System.Uri.EscapeDataString(body));
+                                string link = System.Net.WebUtility.HtmlEncode(strRow + "?dt=" + strLink + "&id=" + trackLink + "&url=" + UrlHelper.Encode(body));
+                                _Logger.Info("link:" + link);
+                                newBody = newBody.Insert(iPos + 6, link);
+                                strBody = newBody;
+                            }
+                        }
+                    }
+                }
+
+                return strBody;
+
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        private PowerPackConfig GetConfigurations(IPluginExecutionContext context, IOrganizationService svc)
+        {
+            var configEntity = new ConfigurationEntity
+            {
+                EntityName = "fnd_configsetting",
+                PrimaryKey = "fnd_configsettingid",
+                POName = "fnd_name",
+                PONameValue = "trackEmail",
+                POValue = "fnd_value"
+            };
+
+            var powerPackLoader = new PowerPackLoader("PRODUCT_KEY_PLACEHOLDER", configEntity, context, svc);
+            return powerPackLoader.Load();
+        }
+
+        private string SubjectWithMessageTrack(Entity emailEntity, PowerPackConfig configResults, IOrganizationService svc)
+        {
+            string message = "";
+            if (emailEntity != null)
+            {
+                if (emailEntity.Contains("subject"))
+                {
+                    message = emailEntity.Attributes["subject"].ToString();
+                }
+
+                if (!configResults.Success)
+                {
+                    if (configResults.Exception != null)
+                    {
+                        message = message + Environment.NewLine + configResults.Message + Environment.NewLine + configResults.Exception.Message;
+                    }
+                    else
+                    {
+                        message = message + Environment.NewLine + configResults.Message;
+                    }
+                }
+                else if (!configResults.Registered)
+                {
+                    String NotRegisteredErrMsg = "The server has not registered yet. You have to contact support team (TelriNia).";
+                    if (configResults.Exception != null)
+                    {
+                        message = message + Environment.NewLine + NotRegisteredErrMsg + Environment.NewLine + configResults.Exception.Message;
+                    }
+                    else
+                    {
+                        message = message + Environment.NewLine + NotRegisteredErrMsg;
+                    }
+                }
+                else if (configResults.Expired)
+                {
+                    if (configResults.Exception != null)
+                    {
+                        message = message + Environment.NewLine + "The license has expired." + Environment.NewLine + configResults.Exception.Message;
+                    }
+                    else
+                    {
+                        message = message + Environment.NewLine + "The license has expired.";
+                    }
+                }
+            }
+            return message;
+        }
+
+        private string GetConfigurations(IOrganizationService svc)
+        {
+            try
+            {
+                ConditionExpression conNameCondition = new ConditionExpression();
+                conNameCondition.AttributeName = "fnd_name";
+                conNameCondition.Operator = ConditionOperator.Equal;
+                conNameCondition.Values.Add("trackEmail");
+
+                FilterExpression FilterExpression = new FilterExpression();
+                FilterExpression.AddCondition(conNameCondition);
+
+                string entityType = "fnd_configsetting";
+
+                QueryExpression QryObj = new QueryExpression(entityType);
+
+                QryObj.ColumnSet.AddColumns(new string[] { "fnd_name", "fnd_value" });
+                QryObj.Criteria.AddFilter(FilterExpression);
+
+                EntityCollection entityResults = svc.RetrieveMultiple(QryObj);
+
+                foreach (Entity entity in entityResults.Entities)
+                {
+                    if (entity.Contains("fnd_name"))
+
+
+
+                        if (entity.Attributes["fnd_name"].ToString().ToLower() == "trackEmail".ToLower())
+                        {
+                            return (String)entity.Attributes["fnd_value"].ToString();
+                        }
+
+
+
+                }
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+
+            }
+            return "";
+        }
+
+        private void processStringTag(Entity preImage, Entity postImage, ref string sSubject, string org, string orgName, IOrganizationService svc)
+        {
+            try
+            {
+                string sId = "";
+                string prefix = "fnd_";
+                bool tracking = false;
+
+                if (postImage != null)
+                {
+                    sId = postImage.Attributes["activityid"].ToString();
+                    if (postImage.Contains(prefix + "imctracking"))
+                    {
+                        tracking = (bool)postImage.Attributes[prefix + "imctracking"];
+                    }
+                    else if (preImage.Contains(prefix + "imctracking"))
+                    {
+                        tracking = (bool)preImage.Attributes[prefix + "imctracking"];
+                    }
+                    _Logger.Info(tracking.ToString());
+
+                    EntityCollection configs = GetDynamicsData(prefix, svc);
+                    _Logger.Info(configs.Entities.Count.ToString());
+
+                    string trkPrefix = "trk";
+                    string trkToken = "";
+                    string trackHost = "http://localhost:31330";
+                    string trackPage = "Bananaville.aspx";
+                    string trkImageText = "";
+                    string trkOpens = "";
+                    string trkLinks = "";
+                    string clickPage = "Redirect.aspx";
+                    string configValue = GetConfigurations(svc);
+
+                    foreach (var c in configs.Entities)
+                    {
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "token")
+                            trkToken = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "imagetext")
+                            trkImageText = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "trackopens")
+                            trkOpens = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "tracklinks")
+                            trkLinks = c.Attributes[prefix + "value"].ToString();
+                    }
+
+                    if (!tracking)
+                    {
+                        return;
+                    }
+
+                    _Logger.Info("Tracking enabled");
+
+                    if (postImage.Contains("subject"))
+                    {
+                        sSubject = postImage.Attributes["subject"].ToString();
+                    }
+                    else if (preImage.Contains("subject"))
+                    {
+                        sSubject = preImage.Attributes["subject"].ToString();
+                    }
+
+                    if (trkOpens == "true" && trkToken != "" && trackHost != "" && trackPage != "")
+                    {
+                        string trkQuery = "?dt=" + System.Uri.EscapeDataString(configValue) + "&id=" + sId;
+
+                        if (!IsContained(sSubject, trkImageText))
+                        {
+                            if (sSubject.Contains(trkToken))
+                            {
+                                _Logger.Info("2.Before - Insert Image Tag");
+                                sSubject = sSubject.Replace(trkToken, "<img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />");
+                            }
+                            else if (tracking)
+                            {
+                                _Logger.Info("3.Insert Image Tag");
+                                sSubject = sSubject + "<br /><img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />";
+                            }
+
+                            _Logger.Info(sSubject);
+                        }
+
+                        if (trkLinks == "true" && clickPage != "" && trackHost != "")
+                        {
+                            sSubject = EncapsulateLead(sSubject, trackHost + "/" + clickPage, org, sId, orgName, configValue, svc);
+                        }
+
+                        _Logger.Info(sSubject);
+                    }
+                }
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        private bool IsContained(string strBody, String strRow)
+        {
+            try
+            {
+                int iPos = 0;
+                while (strBody.ToLower().IndexOf("href=", iPos) >= iPos) //once an instance found.
+                {
+                    iPos = strBody.IndexOf("href=", iPos + 1);
+                    if (iPos < 0) break;
+
+                    String subStr = strBody.Substring(iPos + 5);
+
+                    if (subStr.Contains(strRow))
+                    {
+                        return true;
+                    }
+                }
+            }
+            catch (System.Web.Services.Protocols.SoapException ex)
+            {
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+            return false;
+        }
+    }
+}
