@@ -183,7 +183,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                     _Logger.Info("Tracking enabled");
 
                     EntityCollection recipients = (EntityCollection)emailEntity.Attributes["to"];
-                    if (recipients.TotalRecordCount > 1)
+                    if (recipients.Entities.Count > 1)
                         throw new Exception("Only one recipient can be tracked.");
 
                     foreach (var party in recipients.Entities)
