@@ -148,6 +148,14 @@ namespace PowerEmailMultipleImageUploader
             }
         }
 
+        /// <summary>
+        /// Sets the sub-directory that the image calls use: the folder path, or its directory when one is required.
+        /// </summary>
+        private void SetDirectoryProperties(string folderPath, bool requireDirectory, string directory)
+        {
+            _entityId = requireDirectory ? folderPath + "/" + directory : folderPath;
+        }
+
         void ErrorMessage(Exception ex)
         {
             string content = "Error: " + ex.Message;
