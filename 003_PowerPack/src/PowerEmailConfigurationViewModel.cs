@@ -177,6 +177,47 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         }
 
         /// <summary>
+        /// RetrieveSetupCallback
+        /// 
+        /// Fills the setup properties from the retrieved dyn_datafeed records, or creates them when there are none
+        /// </summary>
+        /// <param name="json"></param>
+        /// <param name="success"></param>
+        /// <param name="message"></param>
+        public void RetrieveSetupCallback(string json, bool success, string message)
+        {
+            if (!success)
+            {
+                General_ExceptionMessage(json, message);
+                return;
+            }
+            try
+            {
+                JsonArray results = (JsonArray)JsonValue.Parse(json)["d"]["results"];
+                _setupProperties.Clear();
+                foreach (JsonValue entity in results)
+                {
+                    PropertyItem item = new PropertyItem();
+                    item.Id = new Guid((string)entity["dyn_datafeedid"]);
+                    item.Name = (string)entity["dyn_name"];
+                    item.Value = ParseValue(entity["dyn_config"]);
+                    item.OValue = item.Value;
+                    _setupProperties.Add(item);
+                }
+
+                if (_setupProperties.Count == 0)
+                    CreateSetup();
+
+                this.IsBusy = false;
+            }
+            catch (Exception ex)
+            {
+                //Formatting exception messages
+                General_ExceptionHandling(ex);
+            }
+        }
+
+        /// <summary>
         /// SaveSetup
         /// 
         /// Saves input properities for current PowerPak Code

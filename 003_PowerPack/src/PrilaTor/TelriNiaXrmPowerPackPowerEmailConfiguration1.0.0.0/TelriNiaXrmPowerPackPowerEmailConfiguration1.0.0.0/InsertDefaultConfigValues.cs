@@ -82,9 +82,9 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
             ScriptObject so = CrmODataService.CreateSync("pmkinet_emailconfigurations", serializedJson);
 
 
-             var data = (string)so.GetProperty("data");
-              string error = (string)so.GetProperty("error");
-              bool isError = (bool)so.GetProperty("isError");
+             var data = (string)so.GetProperty("results");
+              string error = (string)so.GetProperty("exception");
+              bool isError = (bool)so.GetProperty("resultCode");
 
                    if (!isError)
                        ReportError(data, error);
@@ -116,6 +116,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
             {
                 exceptionMessage = exceptionMessage + "\nError Message: " + errorMessage;
             }
+            ShowUserMessage(exceptionMessage);
         }
 
 

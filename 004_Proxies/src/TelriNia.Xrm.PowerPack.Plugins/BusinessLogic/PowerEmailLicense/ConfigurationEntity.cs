@@ -1,6 +1,3 @@
-using Microsoft.Xrm.Sdk;
-using Microsoft.Xrm.Sdk.Query;
-
 namespace TelriNia.Xrm.PowerPack
 {
     public class ConfigurationEntity
