@@ -54,6 +54,12 @@ namespace PluginExport.Tests
                 _service.Create(setting);
             }
 
+            return CreateLogger(_service);
+        }
+
+        // The logger as TrackEmail creates it.
+        internal static PluginLogger CreateLogger(InMemoryOrganizationService service)
+        {
             return PluginLogger.CreateInstance(new PluginLoggerConfig
             {
                 ConfigEntityName = "fnd_configsetting",
@@ -63,7 +69,7 @@ namespace PluginExport.Tests
                 LogPrimaryAttributeName = "fnd_name",
                 LogLevelAttributeName = "fnd_level",
                 LogMessageAttributeName = "fnd_message"
-            }, _service, new PluginServiceProvider(null, _service));
+            }, service, new PluginServiceProvider(null, service));
         }
     }
 }

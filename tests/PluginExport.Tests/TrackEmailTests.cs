@@ -5,7 +5,6 @@ using System.Reflection;
 
 using CrmStub;
 using Microsoft.Xrm.Sdk;
-using TelriNia.Xrm.Common;
 using TelriNia.Xrm.PowerPack.PowerEmail;
 using Xunit;
 
@@ -178,16 +177,7 @@ namespace PluginExport.Tests
 
         private void Invoke(Type[] signature, object[] args)
         {
-            var logger = PluginLogger.CreateInstance(new PluginLoggerConfig
-            {
-                ConfigEntityName = "fnd_configsetting",
-                ConfigPrimaryAttributeName = "fnd_name",
-                ConfigValueAttributeName = "fnd_value",
-                LogEntityName = "fnd_log",
-                LogPrimaryAttributeName = "fnd_name",
-                LogLevelAttributeName = "fnd_level",
-                LogMessageAttributeName = "fnd_message"
-            }, _service, new PluginServiceProvider(null, _service));
+            var logger = PluginLoggerTests.CreateLogger(_service);
             typeof(TrackEmail).GetField("_Logger", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_plugin, logger);
 
             var method = typeof(TrackEmail).GetMethod("processStringTag", BindingFlags.NonPublic | BindingFlags.Instance, null, signature, null);
