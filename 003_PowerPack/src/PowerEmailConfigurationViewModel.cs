@@ -184,7 +184,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         /// <param name="json"></param>
         /// <param name="success"></param>
         /// <param name="message"></param>
-        public void RetrieveSetupCallback(string json, bool success, string message)
+        private void RetrieveSetupCallback(string json, bool success, string message)
         {
             if (!success)
             {

@@ -22,7 +22,6 @@ namespace CrmStub
                 record[attribute.Key] = attribute.Value;
             }
             _records.Add(record);
-            entity.Id = record.Id;
             return record.Id;
         }
 
@@ -56,13 +55,13 @@ namespace CrmStub
             var result = new EntityCollection { EntityName = logicalName, TotalRecordCount = -1 };
 
             var rows = matched.AsEnumerable();
+            if (page != null && page.ReturnTotalRecordCount)
+            {
+                result.TotalRecordCount = matched.Count;
+            }
             if (page != null && page.Count > 0)
             {
                 rows = rows.Skip((Math.Max(page.PageNumber, 1) - 1) * page.Count).Take(page.Count);
-                if (page.ReturnTotalRecordCount)
-                {
-                    result.TotalRecordCount = matched.Count;
-                }
             }
 
             foreach (var row in rows)
