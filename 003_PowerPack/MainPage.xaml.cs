@@ -52,20 +52,28 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         }
 
         /// <summary>
-        /// Selects the first setup property whose name starts with the letter, on its page
+        /// Selects the first setup property, in the grid's order, whose name after "setup_" starts with the letter, on its page
         /// </summary>
         private void SetupGrid_OnJumpSelected(string jumpedTo)
         {
-            PropertyItem item = _viewModel.SetupProperties.FirstOrDefault(p => p.Name != null && p.Name.StartsWith(jumpedTo, StringComparison.OrdinalIgnoreCase));
-            if (item == null) return;
-
             PagedCollectionView view = SetupGrid.ItemsSource as PagedCollectionView;
-            if (view != null && view.PageSize > 0)
+            if (view == null) return;
+
+            //The view only enumerates its current page, so look through the pages in turn
+            int startPage = view.PageIndex;
+            int pages = view.PageSize > 0 ? (view.ItemCount + view.PageSize - 1) / view.PageSize : 1;
+            for (int page = 0; page < pages; page++)
             {
-                view.MoveToPage(_viewModel.SetupProperties.IndexOf(item) / view.PageSize);
+                view.MoveToPage(page);
+                PropertyItem item = view.OfType<PropertyItem>().FirstOrDefault(p => p.Name != null && p.Name.StartsWith("setup_" + jumpedTo, StringComparison.OrdinalIgnoreCase));
+                if (item != null)
+                {
+                    SetupGrid.SelectedItem = item;
+                    SetupGrid.ScrollIntoView(item, null);
+                    return;
+                }
             }
-            SetupGrid.SelectedItem = item;
-            SetupGrid.ScrollIntoView(item, null);
+            view.MoveToPage(startPage);
         }
         #endregion
     }

@@ -278,7 +278,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         private void CreateConfigProperty(String name, String value)
         {
             JsonObject jsonBody = new JsonObject();
-            String inputKey = "setup_" + name;
+            String inputKey = name;
             String inputValue = value;
             jsonBody["dyn_name"] = inputKey;
             jsonBody["dyn_config"] = inputValue;
