@@ -52,20 +52,21 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         }
 
         /// <summary>
-        /// Selects the first setup property, in the grid's order, whose name after "setup_" starts with the letter, on its page
+        /// Selects the first setup property, in the grid's order, whose name after the setup prefix starts with the letter, on its page
         /// </summary>
         private void SetupGrid_OnJumpSelected(string jumpedTo)
         {
             PagedCollectionView view = SetupGrid.ItemsSource as PagedCollectionView;
             if (view == null) return;
 
+            string start = PowerEmailConfigurationViewModel.prefix + jumpedTo;
             //The view only enumerates its current page, so look through the pages in turn
             int startPage = view.PageIndex;
             int pages = view.PageSize > 0 ? (view.ItemCount + view.PageSize - 1) / view.PageSize : 1;
             for (int page = 0; page < pages; page++)
             {
                 view.MoveToPage(page);
-                PropertyItem item = view.OfType<PropertyItem>().FirstOrDefault(p => p.Name != null && p.Name.StartsWith("setup_" + jumpedTo, StringComparison.OrdinalIgnoreCase));
+                PropertyItem item = view.OfType<PropertyItem>().FirstOrDefault(p => p.Name != null && p.Name.StartsWith(start, StringComparison.OrdinalIgnoreCase));
                 if (item != null)
                 {
                     SetupGrid.SelectedItem = item;

@@ -23,7 +23,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
     {
         #region Properties
 
-        private const string prefix = "setup_";
+        internal const string prefix = "setup_";
         private PowerPackRegistration _registration;
         private string _progress="";
         ObservableCollection<PropertyItem> _setupProperties = new ObservableCollection<PropertyItem>();
