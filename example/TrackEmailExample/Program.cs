@@ -9,13 +9,13 @@ namespace TrackEmailExample
 {
     /// <summary>
     /// Does CRM's part for TrackEmail: the fnd_configsetting rows, an e-mail Target and the Create message,
-    /// then prints the resulting subject and the fnd_log rows.
+    /// then prints the resulting subject and body and the fnd_log rows.
     /// </summary>
     public class Program
     {
         public static void Main(string[] args)
         {
-            string subject = args.Length > 0 ? String.Join(" ", args) : "Hello {track}, see <a href=\"http://www.example.com\">our offer</a>.";
+            string body = args.Length > 0 ? String.Join(" ", args) : "Hello {track}, see <a href=\"http://www.example.com\">our offer</a>.";
 
             var service = new InMemoryOrganizationService();
             AddSetting(service, "trackEmail", "TelriNia");
@@ -29,7 +29,8 @@ namespace TrackEmailExample
 
             var email = new Entity("email", Guid.NewGuid());
             email["activityid"] = email.Id;
-            email["subject"] = subject;
+            email["subject"] = "PowerEmail example";
+            email["description"] = body;
             var to = new Entity("activityparty");
             to["partyid"] = new EntityReference("contact", Guid.NewGuid());
             email["to"] = new EntityCollection(new List<Entity> { to });
@@ -47,6 +48,7 @@ namespace TrackEmailExample
             new TrackEmail().Execute(new PluginServiceProvider(context, service));
 
             Console.WriteLine("subject: " + email["subject"]);
+            Console.WriteLine("body: " + email["description"]);
             foreach (var log in service.Records("fnd_log"))
             {
                 Console.WriteLine("fnd_log " + log["fnd_level"] + ": " + log["fnd_message"]);

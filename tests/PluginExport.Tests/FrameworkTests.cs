@@ -19,7 +19,7 @@ namespace PluginExport.Tests
 
             var encoded = UrlHelper.Encode(url);
 
-            Assert.DoesNotContain("example", encoded);
+            Assert.Equal("http://www%2Eexample%2Ecom/offer?id=42&name=Jane%20Doe#top", encoded);
             Assert.Equal(url, UrlHelper.Decode(encoded));
         }
 

@@ -21,10 +21,24 @@ namespace PluginExport.Tests
 
             logger = Logger("Warn");
             logger.Info("info");
-            logger.Warn("warn");
+            logger.Warn("warn {track}");
             logger.Error("error");
 
-            Assert.Equal(new[] { "Warn:warn", "Error:error" }, _service.Records("fnd_log").Select(l => l["fnd_level"] + ":" + l["fnd_message"]));
+            Assert.Equal(new[] { "Warn:warn {track}", "Error:error" }, _service.Records("fnd_log").Select(l => l["fnd_level"] + ":" + l["fnd_message"]));
+        }
+
+        [Fact]
+        public void CreateInstance_EachLoggerKeepsItsOwnServiceAndLevel()
+        {
+            var first = Logger("Info");
+            var other = new InMemoryOrganizationService();
+            var second = CreateLogger(other);
+
+            first.Info("first");
+            second.Error("second");
+
+            Assert.Equal(new object[] { "first" }, _service.Records("fnd_log").Select(l => l["fnd_message"]));
+            Assert.Empty(other.Records("fnd_log"));
         }
 
         [Fact]

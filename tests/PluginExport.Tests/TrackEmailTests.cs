@@ -8,9 +8,6 @@ using Microsoft.Xrm.Sdk;
 using TelriNia.Xrm.PowerPack.PowerEmail;
 using Xunit;
 
-// PluginLogger is one instance for the whole process, as in the CRM sandbox.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace PluginExport.Tests
 {
     public class TrackEmailTests
@@ -77,6 +74,18 @@ namespace PluginExport.Tests
         }
 
         [Fact]
+        public void Create_PointsTheLinksAtTheTrackHostSetting()
+        {
+            AddSetting("trkTrackHost", "http://track.example");
+            var email = Email("{track}", "contact");
+
+            var body = Create(email, "{track}<a href=\"http://example.com/a\">a</a>");
+
+            Assert.StartsWith("<img src=\"http://track.example/Bananaville.aspx?dt=", body);
+            Assert.Contains("<a href=\"http://track.example/Redirect.aspx?dt=", body);
+        }
+
+        [Fact]
         public void Create_WrapsLinksThroughRedirectButNotMailto()
         {
             var email = Email("{track}", "contact");
@@ -103,10 +112,10 @@ namespace PluginExport.Tests
         public void Create_RefusesSeveralRecipientsOrAWrongPartyType()
         {
             var two = Email("{track}", "contact", "lead");
-            Assert.Equal("Only one recipient can be tracked.", Assert.Throws<Exception>(() => Create(two, "{track}")).Message);
+            Assert.Equal("Only one recipient can be tracked.", Assert.Throws<InvalidPluginExecutionException>(() => Create(two, "{track}")).Message);
 
             var queue = Email("{track}", "queue");
-            Assert.Equal("Tracked emails can only be sent to contacts, leads, accounts or users.", Assert.Throws<Exception>(() => Create(queue, "{track}")).Message);
+            Assert.Equal("Tracked emails can only be sent to contacts, leads, accounts or users.", Assert.Throws<InvalidPluginExecutionException>(() => Create(queue, "{track}")).Message);
         }
 
         #endregion
@@ -114,17 +123,23 @@ namespace PluginExport.Tests
         #region Update
 
         [Fact]
-        public void Update_AddsNoSecondImageAndLeavesThisHrefAlone()
+        public void Update_AddsNoSecondImageOrLinkWrapToTheBodyAndLeavesThisHrefAlone()
         {
-            var pre = Email("", "contact");
+            var pre = Email("Offer", "contact");
             pre["fnd_imctracking"] = true;
             var post = new Entity("email", pre.Id);
             post["activityid"] = pre.Id;
-            post["subject"] = "<a href=\"javascript:window.open(this.href)\">x</a><br />" + Image + pre.Id + "\" alt=\"TRACKED\" />";
 
-            var subject = Update(pre, post);
+            post["description"] = "Hi<br />" + Image + pre.Id + "\" alt=\"TRACKED\" />";
+            Assert.Equal((string)post["description"], Update(pre, post));
 
-            Assert.Equal((string)post["subject"], subject);
+            post["description"] = "<a href=\"javascript:window.open(this.href)\">x</a><br />" + Image + pre.Id + "\" alt=\"TRACKED\" />";
+            Assert.Equal((string)post["description"], Update(pre, post));
+
+            post["description"] = "<a href=\"http://example.com/a\">a</a>";
+            post["description"] = Update(pre, post);
+            Assert.Equal((string)post["description"], Update(pre, post));
+            Assert.Contains("<a href=\"http://localhost:31330/Redirect.aspx?dt=Org%20Key&amp;id=" + pre.Id + "&amp;url=http://example%2Ecom/a\">a</a>", (string)post["description"]);
         }
 
         #endregion
@@ -178,7 +193,7 @@ namespace PluginExport.Tests
         private void Invoke(Type[] signature, object[] args)
         {
             var logger = PluginLoggerTests.CreateLogger(_service);
-            typeof(TrackEmail).GetField("_Logger", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_plugin, logger);
+            typeof(TrackEmail).GetField("_Logger", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, logger);
 
             var method = typeof(TrackEmail).GetMethod("processStringTag", BindingFlags.NonPublic | BindingFlags.Instance, null, signature, null);
             try

@@ -12,7 +12,9 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 {
     public class TrackEmail : IPlugin
     {
-        private PluginLogger _Logger;
+        // one logger a thread: CRM runs the executions of one plug-in instance on several threads at once
+        [ThreadStatic]
+        private static PluginLogger _Logger;
 
         public TrackEmail()
         {
@@ -61,9 +63,9 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                             return;
                         }
 
-                        if (emailEntity.Contains("subject"))
+                        if (emailEntity.Contains("description"))
                         {
-                            sSubject = (String)emailEntity.Attributes["subject"].ToString();
+                            sSubject = (String)emailEntity.Attributes["description"].ToString();
                         }
 
 
@@ -76,7 +78,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                             {
                                 _Logger.Info("Create");
                                 processStringTag(emailEntity, ref sSubject, org, orgName, svc);
-                                emailEntity["subject"] = sSubject;
+                                emailEntity["description"] = sSubject;
 
                             }
 
@@ -89,7 +91,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                                 Entity preImage = (Entity)context.PreEntityImages["EmailActivityUpdateImage"];
                                 processStringTag(preImage, emailEntity, ref sSubject, org, orgName, svc);
 
-                                emailEntity["subject"] = sSubject;
+                                if (sSubject != "" || emailEntity.Contains("description")) emailEntity["description"] = sSubject;
                             }
                         }
                     }
@@ -100,27 +102,30 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             catch (FaultException<OrganizationServiceFault> ex)
             {
                 //Write to CRM Trace             
-                if (_Logger.IsErrorEnabled)
+                if (_Logger != null && _Logger.IsErrorEnabled)
                 {
                     _Logger.Error(ex.Detail.ToString());
                 }
+                throw;
             }
             catch (System.Web.Services.Protocols.SoapException ex)
             {
                 //Write to CRM Trace             
-                if (_Logger.IsErrorEnabled)
+                if (_Logger != null && _Logger.IsErrorEnabled)
                 {
                     _Logger.Error(ex.Detail.ToString());
                 }
+                throw;
             }
             catch (Exception ex)
             {
                 //Write to CRM Trace             
-                if (_Logger.IsErrorEnabled)
+                if (_Logger != null && _Logger.IsErrorEnabled)
                 {
                     _Logger.Error(ex.Message);
 
                 }
+                if (ex is InvalidPluginExecutionException) throw;
             }
         }
 
@@ -173,18 +178,20 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                             trkRegardingText = c.Attributes[prefix + "value"].ToString();
                         if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "regardingobject")
                             trkRegarding = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "trackhost")
+                            trackHost = c.Attributes[prefix + "value"].ToString();
                     }
 
-                    if (!(sSubject.Contains(trkToken) || tracking))
+                    if (!((trkToken != "" && sSubject.Contains(trkToken)) || tracking))
                     {
                         return;
                     }
 
                     _Logger.Info("Tracking enabled");
 
-                    EntityCollection recipients = (EntityCollection)emailEntity.Attributes["to"];
+                    EntityCollection recipients = emailEntity.GetAttributeValue<EntityCollection>("to") ?? new EntityCollection();
                     if (recipients.Entities.Count > 1)
-                        throw new Exception("Only one recipient can be tracked.");
+                        throw new InvalidPluginExecutionException("Only one recipient can be tracked.");
 
                     foreach (var party in recipients.Entities)
                     {
@@ -192,7 +199,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                         {
                             string partyType = ((EntityReference)party.Attributes["partyid"]).LogicalName.ToLower();
                             if (partyType != "contact" && partyType != "lead" && partyType != "account" && partyType != "systemuser")
-                                throw new Exception("Tracked emails can only be sent to contacts, leads, accounts or users.");
+                                throw new InvalidPluginExecutionException("Tracked emails can only be sent to contacts, leads, accounts or users.");
                         }
                     }
 
@@ -284,7 +291,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                 int iPos = 0;
                 while (strBody.ToLower().IndexOf("href=", iPos) >= iPos) //once an instance found.
                 {
-                    iPos = strBody.IndexOf("href=", iPos + 1);
+                    iPos = strBody.ToLower().IndexOf("href=", iPos + 1);
                     if (iPos < 0) break;
 
                     string quote = strBody.Substring(iPos + 5, 1);
@@ -334,7 +341,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                 int iPos = 0;
                 while (strBody.ToLower().IndexOf("href=", iPos) >= iPos) //once an instance found.
                 {
-                    iPos = strBody.IndexOf("href=", iPos + 1);
+                    iPos = strBody.ToLower().IndexOf("href=", iPos + 1);
                     if (iPos < 0) break;
 
                     string quote = strBody.Substring(iPos + 5, 1);
@@ -348,7 +355,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                         _Logger.Info((iPos + 6).ToString() + "," + (posEnd - iPos - 6).ToString());
                         string body = System.Net.WebUtility.HtmlDecode(strBody.Substring(iPos + 6, posEnd - iPos - 6));
                         _Logger.Info("body:" + body);
-                        if (!body.Contains("this.href"))
+                        if (!body.Contains("this.href") && !body.StartsWith(strRow))
                         {
                             if (!body.ToLower().Contains("mailto:"))
                             {
@@ -534,6 +541,8 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                             trkOpens = c.Attributes[prefix + "value"].ToString();
                         if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "tracklinks")
                             trkLinks = c.Attributes[prefix + "value"].ToString();
+                        if (c.Attributes[prefix + "name"].ToString().ToLower() == trkPrefix + "trackhost")
+                            trackHost = c.Attributes[prefix + "value"].ToString();
                     }
 
                     if (!tracking)
@@ -543,13 +552,13 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
                     _Logger.Info("Tracking enabled");
 
-                    if (postImage.Contains("subject"))
+                    if (postImage.Contains("description"))
                     {
-                        sSubject = postImage.Attributes["subject"].ToString();
+                        sSubject = postImage.Attributes["description"].ToString();
                     }
-                    else if (preImage.Contains("subject"))
+                    else if (preImage.Contains("description"))
                     {
-                        sSubject = preImage.Attributes["subject"].ToString();
+                        sSubject = preImage.Attributes["description"].ToString();
                     }
 
                     if (trkOpens == "true" && trkToken != "" && trackHost != "" && trackPage != "")
@@ -596,12 +605,12 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             try
             {
                 int iPos = 0;
-                while (strBody.ToLower().IndexOf("href=", iPos) >= iPos) //once an instance found.
+                while (strBody.ToLower().IndexOf("src=", iPos) >= iPos) //once an instance found.
                 {
-                    iPos = strBody.IndexOf("href=", iPos + 1);
+                    iPos = strBody.ToLower().IndexOf("src=", iPos + 1);
                     if (iPos < 0) break;
 
-                    String subStr = strBody.Substring(iPos + 5);
+                    String subStr = strBody.Substring(iPos + 4);
 
                     if (subStr.Contains(strRow))
                     {

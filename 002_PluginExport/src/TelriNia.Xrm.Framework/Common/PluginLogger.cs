@@ -29,24 +29,20 @@ namespace TelriNia.Xrm.Common
 
         public static PluginLogger CreateInstance(PluginLoggerConfig config, IOrganizationService service, ITracingService tracingService)
         {
-            if (_pluginLogger == null)
-            {
+            // a logger for each execution, with its own configuration, service and tracer
+            var pluginLogger = new PluginLogger(config);
 
-                lock (syncRoot)
-                {
-                    if (_pluginLogger == null)
-                    {
-                        _pluginLogger = new PluginLogger(config);
-                    }
-                }
+            lock (syncRoot)
+            {
+                _pluginLogger = pluginLogger;
             }
 
-            _pluginLogger._service = service;
-            _pluginLogger._tracingService = tracingService;
+            pluginLogger._service = service;
+            pluginLogger._tracingService = tracingService;
 
-            _pluginLogger.InitializeLogger();
+            pluginLogger.InitializeLogger();
 
-            return _pluginLogger;
+            return pluginLogger;
         }
 
         public static PluginLogger Instance
@@ -157,7 +153,7 @@ namespace TelriNia.Xrm.Common
                 customEntity[_pluginLoggerConfig.LogPrimaryAttributeName] = _pluginLoggerConfig.LogPluginName +
                        DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss");
                 customEntity[_pluginLoggerConfig.LogLevelAttributeName] = logLevel;
-                customEntity[_pluginLoggerConfig.LogMessageAttributeName] = String.Format(message, args);
+                customEntity[_pluginLoggerConfig.LogMessageAttributeName] = args.Length > 0 ? String.Format(message, args) : message;
 
                 Guid customerId = _service.Create(customEntity);
 
@@ -181,7 +177,7 @@ namespace TelriNia.Xrm.Common
                 exceptionString += "\nErrorCode: " + fe.Detail.ErrorCode;
                 exceptionString += "\nMessage: " + fe.Detail.Message;
                 exceptionString += "\n" + "TraceText: " + fe.Detail.TraceText;
-                exceptionString += "\n" + "Inner Fault: " + (null == fe.Detail.InnerFault ? "No Inner Fault" : fe.Detail.InnerFault.Message + "\n" + fe.Detail.TraceText);
+                exceptionString += "\n" + "Inner Fault: " + (null == fe.Detail.InnerFault ? "No Inner Fault" : fe.Detail.InnerFault.Message + "\n" + fe.Detail.InnerFault.TraceText);
             }
             else if (ex.GetType().Equals(typeof(System.TimeoutException)))
             {

@@ -8,8 +8,8 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
     {
         public static string Encode(string str)
         {
-            String whiteListPattern = String.Format(@"[^{0}]", Regex.Escape(":/?#[]@!$&'()*,;=-_~"));
-            return Regex.Replace(str, String.Format(@"{0}|\w", whiteListPattern), EncodeEvaluator);
+            String whiteListPattern = String.Format(@"[^\w{0}]", Regex.Escape(":/?#[]@!$&'()*,;=-_~").Replace("]", @"\]").Replace("-", @"\-"));
+            return Regex.Replace(str, whiteListPattern, EncodeEvaluator);
         }
 
         public static string EncodeEvaluator(Match match)
@@ -24,7 +24,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
         public static string Decode(string str)
         {
-            return Regex.Replace(str.Replace('+', ' '), @"%[A-F\d]{2}", DecodeEvaluator);
+            return Regex.Replace(str.Replace('+', ' '), @"%[A-Fa-f\d]{2}", DecodeEvaluator);
         }
     }
 }
