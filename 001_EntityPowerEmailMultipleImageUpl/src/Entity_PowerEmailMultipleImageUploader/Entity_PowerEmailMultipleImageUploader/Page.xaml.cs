@@ -75,6 +75,8 @@ namespace PowerEmailMultipleImageUploader
 
         void _imgClient_DeleteCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "Error WCF", MessageBoxButton.OK);
             _imgClient.RetrieveAsync(_entityId, true, "");
             _mic.State = MultipleImageUploaderStates.Retrieve;
         }
@@ -86,6 +88,8 @@ namespace PowerEmailMultipleImageUploader
 
         void _imgClient_SaveCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, "Error WCF", MessageBoxButton.OK);
             _imgClient.RetrieveAsync(_entityId, true, "");
             _mic.State = MultipleImageUploaderStates.Retrieve;
         }

@@ -186,7 +186,7 @@ namespace PowerEmailMultipleImageUploader.Controls
                 var args = new ActionEventArgs ();
                 foreach (FileInfo file in files)
                 {
-                    if (AcceptedFileExtensions.IndexOf(file.Extension) > 0)
+                    if (AcceptedFileExtensions.ToLower().IndexOf(file.Extension.ToLower()) > 0)
                     {
                         var item = new ImageItem();
                         item.Name = file.Name;
@@ -236,7 +236,7 @@ namespace PowerEmailMultipleImageUploader.Controls
         {
             var dialog = new OpenFileDialog();
             /// Set filters for file extension and default file extension 
-            dialog.Filter = @"Image files | *." + AcceptedFileExtensions.Replace(";", "; *.") + "|All files (*.*) | *.*" + "|" + AcceptedFileExtensions;
+            dialog.Filter = @"Image files | " + AcceptedFileExtensions + "|All files (*.*) | *.*";
             dialog.FilterIndex = 1;
             dialog.Multiselect = true;
             /// Display OpenFileDialog by calling ShowDialog method 
