@@ -34,12 +34,12 @@ namespace TelriNia.Prirator.CRM.UserControls
         }
 
         void PODataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            if (this.pageDetails != null && this.dataPager != null) this.pageDetails.Text = Convert.ToString((this.dataPager.PageIndex * this.dataPager.PageSize) + 1) + " to " + Convert.ToString(this.dataPager.PageSize * (this.dataPager.PageIndex + 1)) + " of " + this.dataPager.ItemCount + " (" + this.SelectedItems.Count + " selected)";
+            if (this.pageDetails != null && this.dataPager != null) this.pageDetails.Text = Convert.ToString((this.dataPager.PageIndex * this.dataPager.PageSize) + 1) + " to " + Convert.ToString(Math.Min(this.dataPager.PageSize * (this.dataPager.PageIndex + 1), this.dataPager.ItemCount)) + " of " + this.dataPager.ItemCount + " (" + this.SelectedItems.Count + " selected)";
         }
 
         void PODataGrid_LayoutUpdated(object sender, EventArgs e) {
                 if (sender != null) {
-                    if (this.ShowPages) {
+                    if (this.ShowPages && this.ItemsSource != null) {
                         PagedCollectionView pcv;
 
                         //set the background colors based on sorting
@@ -50,8 +50,8 @@ namespace TelriNia.Prirator.CRM.UserControls
                         }
                         try {
                             for (int c = 0; c < this.Columns.Count; c++) {
-                                int counter = pcv.PageIndex * pcv.PageSize;
-                                while (counter < ((pcv.PageIndex + 1) * pcv.PageSize)) {
+                                int counter = 0; //GetItemAt counts within the page
+                                while (counter < pcv.Count) {
                                     Style pointerStyle = Application.Current.Resources["CellAlternatingRow"] as Style;
                                     for (int j = 0; j < pcv.SortDescriptions.Count; j++) {
                                         if (this.Columns[c].SortMemberPath == pcv.SortDescriptions[j].PropertyName) {
@@ -62,7 +62,7 @@ namespace TelriNia.Prirator.CRM.UserControls
                                         }
                                     }
                                     FrameworkElement fe = (Columns[c].GetCellContent(pcv.GetItemAt(counter)));
-                                    DataGridCell dc = (DataGridCell)VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(fe)));
+                                    DataGridCell dc = fe == null ? null : VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(VisualTreeHelper.GetParent(fe))) as DataGridCell;
                                     if (dc != null) {
                                         dc.Style = pointerStyle;
                                     }
