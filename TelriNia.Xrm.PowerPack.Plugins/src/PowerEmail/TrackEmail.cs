@@ -22,7 +22,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
         public void Execute(IServiceProvider serviceProvider)
         {
-            string sSubject = ""; 
+            string sBody = ""; 
             Entity emailEntity = null;
             IPluginExecutionContext context = (IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext));
             IOrganizationServiceFactory serviceFactory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
@@ -65,7 +65,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
                         if (emailEntity.Contains("description"))
                         {
-                            sSubject = (String)emailEntity.Attributes["description"].ToString();
+                            sBody = emailEntity.Attributes["description"].ToString();
                         }
 
 
@@ -77,8 +77,8 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                             if (context.MessageName.ToLower() == "create")
                             {
                                 _Logger.Info("Create");
-                                processStringTag(emailEntity, ref sSubject, org, orgName, svc);
-                                emailEntity["description"] = sSubject;
+                                processStringTag(emailEntity, ref sBody, org, orgName, svc);
+                                emailEntity["description"] = sBody;
 
                             }
 
@@ -88,10 +88,10 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
                                 if (context.Depth > 1 || emailEntity.Contains("statuscode")) return;
 
-                                Entity preImage = (Entity)context.PreEntityImages["EmailActivityUpdateImage"];
-                                processStringTag(preImage, emailEntity, ref sSubject, org, orgName, svc);
+                                Entity preImage = context.PreEntityImages["EmailActivityUpdateImage"];
+                                processStringTag(preImage, emailEntity, ref sBody, org, orgName, svc);
 
-                                if (sSubject != "" || emailEntity.Contains("description")) emailEntity["description"] = sSubject;
+                                if (sBody != "" || emailEntity.Contains("description")) emailEntity["description"] = sBody;
                             }
                         }
                     }
@@ -129,7 +129,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             }
         }
 
-        private void processStringTag(Entity emailEntity, ref string sSubject, string org, string orgName, IOrganizationService svc)
+        private void processStringTag(Entity emailEntity, ref string sBody, string org, string orgName, IOrganizationService svc)
         {
             try
             {
@@ -162,7 +162,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                     string trkRegardingText = "";
                     string trkRegarding = "";
                     string regardingType = "regarding";
-                    string configValue = GetConfigurations(svc);
+                    string configValue = GetTrackEmailSetting(svc);
 
                     foreach (var c in configs.Entities)
                     {
@@ -182,7 +182,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                             trackHost = c.Attributes[prefix + "value"].ToString();
                     }
 
-                    if (!((trkToken != "" && sSubject.Contains(trkToken)) || tracking))
+                    if (!((trkToken != "" && sBody.Contains(trkToken)) || tracking))
                     {
                         return;
                     }
@@ -213,31 +213,31 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                         string trkQuery = "?dt=" + System.Uri.EscapeDataString(configValue) + "&id=" + sId;
                         string regardingQuery = trkQuery + "&t=" + regardingType;
 
-                        if (sSubject.Contains(trkToken))
+                        if (sBody.Contains(trkToken))
                         {
                             _Logger.Info("2.Before - Insert Image Tag");
-                            sSubject = sSubject.Replace(trkToken, "<img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />");
+                            sBody = sBody.Replace(trkToken, "<img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />");
                         }
                         else if (tracking)
                         {
                             _Logger.Info("3.Insert Image Tag");
-                            sSubject = sSubject + "<br /><img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />";
+                            sBody = sBody + "<br /><img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />";
                         }
 
-                        _Logger.Info(sSubject);
+                        _Logger.Info(sBody);
 
                         if (trkLinks == "true" && clickPage != "" && trackHost != "")
                         {
-                            sSubject = Encapsulate(sSubject, trackHost + "/" + clickPage, org, sId, orgName, configValue, svc);
+                            sBody = Encapsulate(sBody, trackHost + "/" + clickPage, org, sId, orgName, configValue, svc);
                         }
 
-                        _Logger.Info(sSubject);
+                        _Logger.Info(sBody);
 
                         if (regardingRef != null && (regardingRef.LogicalName == "lead" || regardingRef.LogicalName == "opportunity" || regardingRef.LogicalName == "incident"))
                         {
                             if (regardingPage != "" && trackHost != "" && trkRegarding != "")
                             {
-                                sSubject = sSubject + "<br /><a title=\"" + trkRegarding + "\" href=\"" + trackHost + "/" + regardingPage + regardingQuery + "\">" + trkRegardingText + "</a>";
+                                sBody = sBody + "<br /><a title=\"" + trkRegarding + "\" href=\"" + trackHost + "/" + regardingPage + regardingQuery + "\">" + trkRegardingText + "</a>";
                             }
                         }
                     }
@@ -253,26 +253,24 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             }
         }
 
-        private EntityCollection GetDynamicsData(String strEntity, IOrganizationService service)
+        private EntityCollection GetDynamicsData(String prefix, IOrganizationService service)
         {
             try
             {
-                ConditionExpression accountNameCondition = new ConditionExpression();
-                accountNameCondition.AttributeName = "fnd_name";
-                accountNameCondition.Operator = ConditionOperator.BeginsWith;
-                accountNameCondition.Values.Add("trk");
+                ConditionExpression nameCondition = new ConditionExpression();
+                nameCondition.AttributeName = "fnd_name";
+                nameCondition.Operator = ConditionOperator.BeginsWith;
+                nameCondition.Values.Add("trk");
 
                 FilterExpression FilterExpression = new FilterExpression();
-                FilterExpression.AddCondition(accountNameCondition);
+                FilterExpression.AddCondition(nameCondition);
 
                 QueryExpression QryObj = new QueryExpression("fnd_configsetting");
 
                 QryObj.ColumnSet.AddColumns(new string[] { "fnd_name", "fnd_value" });
                 QryObj.Criteria = FilterExpression;
 
-                EntityCollection entityResults = service.RetrieveMultiple(QryObj);
-
-                return entityResults;
+                return service.RetrieveMultiple(QryObj);
             }
             catch (System.Web.Services.Protocols.SoapException ex)
             {
@@ -284,7 +282,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             }
         }
 
-        private string Encapsulate(string strBody, string strRow, string org, string trackLink, string orgName, string configValue, IOrganizationService svc)
+        private string Encapsulate(string strBody, string clickUrl, string org, string activityId, string orgName, string configValue, IOrganizationService svc)
         {
             try
             {
@@ -303,17 +301,16 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                         int posEnd = strBody.IndexOf(quote, iPos + 6);
 
                         _Logger.Info((iPos + 6).ToString() + "," + (posEnd - iPos - 6).ToString());
-                        string body = System.Net.WebUtility.HtmlDecode(strBody.Substring(iPos + 6, posEnd - iPos - 6));
-                        _Logger.Info("body:" + body);
+                        string url = System.Net.WebUtility.HtmlDecode(strBody.Substring(iPos + 6, posEnd - iPos - 6));
+                        _Logger.Info("body:" + url);
 
-                        if (!body.ToLower().Contains("mailto:"))
+                        if (!url.ToLower().Contains("mailto:"))
                         {
                             string newBody = strBody.Remove(iPos + 6, posEnd - iPos - 6);
 
-                            string strLink = string.Empty;
-                            strLink = System.Uri.EscapeDataString(configValue);
-                            _Logger.Info("encode:" + System.Uri.EscapeDataString(body));
-                            string link = System.Net.WebUtility.HtmlEncode(strRow + "?dt=" + strLink + "&id=" + trackLink + "&url=" + UrlHelper.Encode(body));
+                            string strLink = System.Uri.EscapeDataString(configValue);
+                            _Logger.Info("encode:" + System.Uri.EscapeDataString(url));
+                            string link = System.Net.WebUtility.HtmlEncode(clickUrl + "?dt=" + strLink + "&id=" + activityId + "&url=" + UrlHelper.Encode(url));
                             _Logger.Info("link:" + link);
                             newBody = newBody.Insert(iPos + 6, link);
                             strBody = newBody;
@@ -334,7 +331,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             }
         }
 
-        private string EncapsulateLead(string strBody, string strRow, string org, string trackLink, string orgName, string configValue, IOrganizationService svc)
+        private string EncapsulateLead(string strBody, string clickUrl, string org, string activityId, string orgName, string configValue, IOrganizationService svc)
         {
             try
             {
@@ -353,18 +350,17 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                         int posEnd = strBody.IndexOf(quote, iPos + 6);
 
                         _Logger.Info((iPos + 6).ToString() + "," + (posEnd - iPos - 6).ToString());
-                        string body = System.Net.WebUtility.HtmlDecode(strBody.Substring(iPos + 6, posEnd - iPos - 6));
-                        _Logger.Info("body:" + body);
-                        if (!body.Contains("this.href") && !body.StartsWith(strRow))
+                        string url = System.Net.WebUtility.HtmlDecode(strBody.Substring(iPos + 6, posEnd - iPos - 6));
+                        _Logger.Info("body:" + url);
+                        if (!url.Contains("this.href") && !url.StartsWith(clickUrl))
                         {
-                            if (!body.ToLower().Contains("mailto:"))
+                            if (!url.ToLower().Contains("mailto:"))
                             {
                                 string newBody = strBody.Remove(iPos + 6, posEnd - iPos - 6);
 
-                                string strLink = string.Empty;
-                                strLink = System.Uri.EscapeDataString(configValue);
-                                _Logger.Info("encode:" + System.Uri.EscapeDataString(body));
-                                string link = System.Net.WebUtility.HtmlEncode(strRow + "?dt=" + strLink + "&id=" + trackLink + "&url=" + UrlHelper.Encode(body));
+                                string strLink = System.Uri.EscapeDataString(configValue);
+                                _Logger.Info("encode:" + System.Uri.EscapeDataString(url));
+                                string link = System.Net.WebUtility.HtmlEncode(clickUrl + "?dt=" + strLink + "&id=" + activityId + "&url=" + UrlHelper.Encode(url));
                                 _Logger.Info("link:" + link);
                                 newBody = newBody.Insert(iPos + 6, link);
                                 strBody = newBody;
@@ -449,7 +445,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             return message;
         }
 
-        private string GetConfigurations(IOrganizationService svc)
+        private string GetTrackEmailSetting(IOrganizationService svc)
         {
             try
             {
@@ -461,9 +457,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                 FilterExpression FilterExpression = new FilterExpression();
                 FilterExpression.AddCondition(conNameCondition);
 
-                string entityType = "fnd_configsetting";
-
-                QueryExpression QryObj = new QueryExpression(entityType);
+                QueryExpression QryObj = new QueryExpression("fnd_configsetting");
 
                 QryObj.ColumnSet.AddColumns(new string[] { "fnd_name", "fnd_value" });
                 QryObj.Criteria.AddFilter(FilterExpression);
@@ -478,7 +472,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
                         if (entity.Attributes["fnd_name"].ToString().ToLower() == "trackEmail".ToLower())
                         {
-                            return (String)entity.Attributes["fnd_value"].ToString();
+                            return entity.Attributes["fnd_value"].ToString();
                         }
 
 
@@ -497,7 +491,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             return "";
         }
 
-        private void processStringTag(Entity preImage, Entity postImage, ref string sSubject, string org, string orgName, IOrganizationService svc)
+        private void processStringTag(Entity preImage, Entity postImage, ref string sBody, string org, string orgName, IOrganizationService svc)
         {
             try
             {
@@ -529,7 +523,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
                     string trkOpens = "";
                     string trkLinks = "";
                     string clickPage = "Redirect.aspx";
-                    string configValue = GetConfigurations(svc);
+                    string configValue = GetTrackEmailSetting(svc);
 
                     foreach (var c in configs.Entities)
                     {
@@ -554,39 +548,39 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
                     if (postImage.Contains("description"))
                     {
-                        sSubject = postImage.Attributes["description"].ToString();
+                        sBody = postImage.Attributes["description"].ToString();
                     }
                     else if (preImage.Contains("description"))
                     {
-                        sSubject = preImage.Attributes["description"].ToString();
+                        sBody = preImage.Attributes["description"].ToString();
                     }
 
                     if (trkOpens == "true" && trkToken != "" && trackHost != "" && trackPage != "")
                     {
                         string trkQuery = "?dt=" + System.Uri.EscapeDataString(configValue) + "&id=" + sId;
 
-                        if (!IsContained(sSubject, trkImageText))
+                        if (!IsContained(sBody, trkImageText))
                         {
-                            if (sSubject.Contains(trkToken))
+                            if (sBody.Contains(trkToken))
                             {
                                 _Logger.Info("2.Before - Insert Image Tag");
-                                sSubject = sSubject.Replace(trkToken, "<img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />");
+                                sBody = sBody.Replace(trkToken, "<img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />");
                             }
                             else if (tracking)
                             {
                                 _Logger.Info("3.Insert Image Tag");
-                                sSubject = sSubject + "<br /><img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />";
+                                sBody = sBody + "<br /><img src=\"" + trackHost + "/" + trackPage + trkQuery + "\" alt=\"" + trkImageText + "\" />";
                             }
 
-                            _Logger.Info(sSubject);
+                            _Logger.Info(sBody);
                         }
 
                         if (trkLinks == "true" && clickPage != "" && trackHost != "")
                         {
-                            sSubject = EncapsulateLead(sSubject, trackHost + "/" + clickPage, org, sId, orgName, configValue, svc);
+                            sBody = EncapsulateLead(sBody, trackHost + "/" + clickPage, org, sId, orgName, configValue, svc);
                         }
 
-                        _Logger.Info(sSubject);
+                        _Logger.Info(sBody);
                     }
                 }
             }
@@ -600,7 +594,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
             }
         }
 
-        private bool IsContained(string strBody, String strRow)
+        private bool IsContained(string strBody, String text)
         {
             try
             {
@@ -612,7 +606,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmail
 
                     String subStr = strBody.Substring(iPos + 4);
 
-                    if (subStr.Contains(strRow))
+                    if (subStr.Contains(text))
                     {
                         return true;
                     }

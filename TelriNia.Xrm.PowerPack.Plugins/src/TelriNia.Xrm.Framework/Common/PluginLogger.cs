@@ -117,15 +117,10 @@ namespace TelriNia.Xrm.Common
                 string logLevelValue = null;
                 if (entityCollection != null && entityCollection.Entities.Count > 0)
                 {
-                    switch (entityCollection.Entities.Count)
+                    Entity logLevel = entityCollection.Entities[0];
+                    if (logLevel.Contains(_pluginLoggerConfig.ConfigValueAttributeName))
                     {
-                        default:
-                            Entity logLevel = entityCollection.Entities[0];
-                            if (logLevel.Contains(_pluginLoggerConfig.ConfigValueAttributeName))
-                            {
-                                logLevelValue = logLevel.GetAttributeValue<string>(_pluginLoggerConfig.ConfigValueAttributeName);
-                            }
-                            break;
+                        logLevelValue = logLevel.GetAttributeValue<string>(_pluginLoggerConfig.ConfigValueAttributeName);
                     }
                 }
 
@@ -155,7 +150,7 @@ namespace TelriNia.Xrm.Common
                 customEntity[_pluginLoggerConfig.LogLevelAttributeName] = logLevel;
                 customEntity[_pluginLoggerConfig.LogMessageAttributeName] = args.Length > 0 ? String.Format(message, args) : message;
 
-                Guid customerId = _service.Create(customEntity);
+                _service.Create(customEntity);
 
                 _tracingService.Trace("logLevel: {0}, LogMessage: {1}", logLevel, customEntity[_pluginLoggerConfig.LogMessageAttributeName].ToString());
             }
@@ -181,23 +176,19 @@ namespace TelriNia.Xrm.Common
             }
             else if (ex.GetType().Equals(typeof(System.TimeoutException)))
             {
-                var fe = (System.TimeoutException)ex;
-
                 exceptionString += "Exception: ";
-                exceptionString += "\nMessage: " + fe.Message;
-                exceptionString += "\n" + "StackTrace: " + fe.StackTrace;
-                exceptionString += "\n" + "Inner Fault: " + (null == fe.InnerException ? "No Inner Fault" : ExceptionToString(fe.InnerException));
+                exceptionString += "\nMessage: " + ex.Message;
+                exceptionString += "\n" + "StackTrace: " + ex.StackTrace;
+                exceptionString += "\n" + "Inner Fault: " + (null == ex.InnerException ? "No Inner Fault" : ExceptionToString(ex.InnerException));
             }
             else
             {
-                Exception e = (Exception)ex;
-
                 exceptionString += "Exception: ";
-                exceptionString += "\nMessage: " + e.Message;
-                exceptionString += "\n" + "StackTrace: " + e.StackTrace;
-                if (e.InnerException != null)
+                exceptionString += "\nMessage: " + ex.Message;
+                exceptionString += "\n" + "StackTrace: " + ex.StackTrace;
+                if (ex.InnerException != null)
                 {
-                    exceptionString += "\n" + "Inner Fault: " + ExceptionToString(e.InnerException);
+                    exceptionString += "\n" + "Inner Fault: " + ExceptionToString(ex.InnerException);
                 }
             }
 

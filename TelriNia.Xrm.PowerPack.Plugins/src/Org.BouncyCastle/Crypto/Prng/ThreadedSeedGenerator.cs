@@ -11,7 +11,7 @@ namespace Org.BouncyCastle.Crypto.Prng
 
 		public byte[] GenerateSeed(int numBytes, bool fast)
 		{
-            return new SeedGenerator().GenerateSeedL(numBytes, fast);
+            return new SeedGenerator().GenerateSeed(numBytes, fast);
 		}
 
         private class SeedGenerator
@@ -30,7 +30,7 @@ namespace Org.BouncyCastle.Crypto.Prng
                 }
             }
 
-            public byte[] GenerateSeedL(int numBytes, bool fast)
+            public byte[] GenerateSeed(int numBytes, bool fast)
             {
                 counter = 0;
                 stop = false;
@@ -39,7 +39,7 @@ namespace Org.BouncyCastle.Crypto.Prng
                 int last = 0;
                 int end = fast ? numBytes : numBytes * 8;
 
-                bool b = ThreadPool.QueueUserWorkItem(Run);
+                ThreadPool.QueueUserWorkItem(Run);
 
                 for (int i = 0; i < end; ++i)
                 {
