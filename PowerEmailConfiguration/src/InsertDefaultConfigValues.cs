@@ -35,9 +35,9 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         }
 
 
-        void DefaultConfigQueryCallback(string returnedData, bool isError, string exceptionMessage)
+        void DefaultConfigQueryCallback(string returnedData, bool success, string exceptionMessage)
         {
-            if (!isError)
+            if (!success)
             {
                 ReportError(returnedData, exceptionMessage);
                 return;
@@ -46,7 +46,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
             try
             {
                 JsonObject results = (JsonObject)JsonValue.Parse(returnedData);
-                if (((JsonObject)results["d"])["results"].Count == 0)
+                if (results["d"]["results"].Count == 0)
                 {
                 // if no record exists, insert the default records
 
@@ -79,18 +79,18 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
             //Serialize into JSON
             String serializedJson = record.ToString();
 
-            ScriptObject so = CrmODataService.CreateSync("pmkinet_emailconfigurations", serializedJson);
+            ScriptObject result = CrmODataService.CreateSync("pmkinet_emailconfigurations", serializedJson);
 
 
-             var data = (string)so.GetProperty("results");
-              string error = (string)so.GetProperty("exception");
-              bool isError = (bool)so.GetProperty("resultCode");
+             var data = (string)result.GetProperty("results");
+              string error = (string)result.GetProperty("exception");
+              bool success = (bool)result.GetProperty("resultCode");
 
-                   if (!isError)
+                   if (!success)
                        ReportError(data, error);
                    else
                    {
-                       JsonValue jsonVal = JsonValue.Parse(data);
+                       JsonValue.Parse(data);
                    }
 
         }
@@ -138,7 +138,7 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         {
             Deployment.Current.Dispatcher.BeginInvoke(delegate
             {
-                var messageBox = MessageBox.Show(resultMessage, "PowerPack Message", MessageBoxButton.OK);
+                MessageBox.Show(resultMessage, "PowerPack Message", MessageBoxButton.OK);
             });
         }
     }

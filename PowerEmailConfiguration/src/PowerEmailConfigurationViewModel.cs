@@ -278,10 +278,8 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         private void CreateConfigProperty(String name, String value)
         {
             JsonObject jsonBody = new JsonObject();
-            String inputKey = name;
-            String inputValue = value;
-            jsonBody["dyn_name"] = inputKey;
-            jsonBody["dyn_config"] = inputValue;
+            jsonBody["dyn_name"] = name;
+            jsonBody["dyn_config"] = value;
             string jsonString = jsonBody.ToString();
             ScriptObject CreateResult = CrmODataService.CreateSync("dyn_datafeeds", jsonString);
             String postData = (String)CreateResult.GetProperty("results");
@@ -394,13 +392,13 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         /// 
         /// General Crm Entity exceptions handling
         /// </summary>
-        /// <param name="pdfString"></param>
-        /// <param name="ex"></param>
-        private void General_ExceptionMessage(string pdfString, string ex)
+        /// <param name="json"></param>
+        /// <param name="message"></param>
+        private void General_ExceptionMessage(string json, string message)
         {
             try
             {
-                JsonObject error = (JsonObject)JsonValue.Parse(pdfString);
+                JsonObject error = (JsonObject)JsonValue.Parse(json);
                 error = (JsonObject)error["error"];
                 if (error != null)
                 {
@@ -409,15 +407,15 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
                     {
                         JsonValue detail = error["value"];
                         if (detail != null)
-                            ex = ex + " Details: " + (string)detail;
+                            message = message + " Details: " + (string)detail;
                     }
                 }
             }
             catch
             {
-                ex = ex + " Response: " + pdfString;
+                message = message + " Response: " + json;
             }
-            this.OpenPowerPackDialog(ex);
+            this.OpenPowerPackDialog(message);
         }
 
         /// <summary>
@@ -425,13 +423,13 @@ namespace TelriNia.Xrm.PowerPack.PowerEmailConfiguration
         /// 
         /// shows a dialogbox when exceptions occur
         /// </summary>
-        /// <param name="ex"></param>
-        private void OpenPowerPackDialog(string ex)
+        /// <param name="message"></param>
+        private void OpenPowerPackDialog(string message)
         {
             System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 IsBusy = false;
-                MessageBoxResult mbr = MessageBox.Show(ex, "PowerEmailConfiguration", MessageBoxButton.OK);
+                MessageBox.Show(message, "PowerEmailConfiguration", MessageBoxButton.OK);
             });
         }
         #endregion

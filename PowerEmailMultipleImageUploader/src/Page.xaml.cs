@@ -34,9 +34,9 @@ namespace PowerEmailMultipleImageUploader
             InitializeComponent();
             _images = new ObservableCollection<ImageItem>();
             _mic.Loaded += new RoutedEventHandler(_mic_Loaded);
-            _mic.OnAddClick += new MultipleImageControl.OnActionkClickDelegate(_mic_OnAddClick);
-            _mic.OnDeleteClick += new MultipleImageControl.OnActionkClickDelegate(_mic_OnDeleteClick);
-            _mic.OnOtherActionClick += new MultipleImageControl.OnActionkClickDelegate(_mic_OnOtherActionClick);
+            _mic.OnAddClick += new MultipleImageControl.OnActionClickDelegate(_mic_OnAddClick);
+            _mic.OnDeleteClick += new MultipleImageControl.OnActionClickDelegate(_mic_OnDeleteClick);
+            _mic.OnOtherActionClick += new MultipleImageControl.OnActionClickDelegate(_mic_OnOtherActionClick);
             _imgClient = new ImageClient();
             _imgClient.RetrieveCompleted += new EventHandler<RetrieveCompletedEventArgs>(imgClient_RetrieveCompleted);
             _imgClient.SaveCompleted += new EventHandler<SaveCompletedEventArgs>(_imgClient_SaveCompleted);
@@ -111,7 +111,7 @@ namespace PowerEmailMultipleImageUploader
         {
             if (e.Error != null)
             {
-                MessageBoxResult result = MessageBox.Show(e.Error.Message, "Error WCF", MessageBoxButton.OK);
+                MessageBox.Show(e.Error.Message, "Error WCF", MessageBoxButton.OK);
             }
             else
             {
@@ -140,11 +140,11 @@ namespace PowerEmailMultipleImageUploader
 
                 ScriptObject json = CrmODataService.RetrieveMultipleSync(query);
 
-                string s = (string)json.GetProperty("folderpath");
-                string d = (string)json.GetProperty("directory");
-                bool r = (bool)json.GetProperty("requiredirectory");
+                string folderPath = (string)json.GetProperty("folderpath");
+                string directory = (string)json.GetProperty("directory");
+                bool requireDirectory = (bool)json.GetProperty("requiredirectory");
 
-                SetDirectoryProperties(s, r, d);
+                SetDirectoryProperties(folderPath, requireDirectory, directory);
             }
             catch (Exception ex)
             {

@@ -24,8 +24,7 @@ namespace TelriNia.Prirator.CRM.UserControls
 
         protected override DependencyObject GetContainerForItemOverride()
         {
-            var tbb = new ToolBarButton(this);
-            return tbb;
+            return new ToolBarButton(this);
         }
     }
 } 

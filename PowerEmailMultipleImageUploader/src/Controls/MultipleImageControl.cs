@@ -41,9 +41,9 @@ namespace PowerEmailMultipleImageUploader.Controls
         private Button _btnCancel;
         private Grid _gridMain;
         private Image _imgPreview;
-        private OnActionkClickDelegate _onAddClick;
-        private OnActionkClickDelegate _onDeleteClick;
-        private OnActionkClickDelegate _onOtherActionClick;
+        private OnActionClickDelegate _onAddClick;
+        private OnActionClickDelegate _onDeleteClick;
+        private OnActionClickDelegate _onOtherActionClick;
 
         #endregion
 
@@ -240,8 +240,7 @@ namespace PowerEmailMultipleImageUploader.Controls
             dialog.FilterIndex = 1;
             dialog.Multiselect = true;
             /// Display OpenFileDialog by calling ShowDialog method 
-            Nullable<bool> result = dialog.ShowDialog();
-            if (result == true && result != null)
+            if (dialog.ShowDialog() == true)
             {
                 InvokeOnAddEventFired(dialog.Files as FileInfo[]);
             }
@@ -443,19 +442,19 @@ namespace PowerEmailMultipleImageUploader.Controls
         
         #region Events
 
-        public event OnActionkClickDelegate OnAddClick
+        public event OnActionClickDelegate OnAddClick
         {
             add { _onAddClick += value; }
             remove { _onAddClick -= value; }
         }
 
-        public event OnActionkClickDelegate OnDeleteClick
+        public event OnActionClickDelegate OnDeleteClick
         {
             add { _onDeleteClick += value; }
             remove { _onDeleteClick -= value; }
         }
 
-        public event OnActionkClickDelegate OnOtherActionClick
+        public event OnActionClickDelegate OnOtherActionClick
         {
             add { _onOtherActionClick += value; }
             remove { _onOtherActionClick -= value; }
@@ -463,7 +462,7 @@ namespace PowerEmailMultipleImageUploader.Controls
 
         #region event delegate types
 
-        public delegate void OnActionkClickDelegate(object sender, ActionEventArgs e);
+        public delegate void OnActionClickDelegate(object sender, ActionEventArgs e);
 
         #endregion
 
@@ -473,7 +472,7 @@ namespace PowerEmailMultipleImageUploader.Controls
 
         private void ChangeVisualState(string state, bool useTransitions)
         {
-            var gotoState = VisualStateManager.GoToState(this, state, useTransitions);
+            VisualStateManager.GoToState(this, state, useTransitions);
             System.Diagnostics.Debug.WriteLine("Changed state to.... " + state);
         }
 

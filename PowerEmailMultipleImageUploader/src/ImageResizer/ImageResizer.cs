@@ -21,17 +21,17 @@ namespace PowerEmailMultipleImageUploader.ImageResizer
         public ImageResizer(System.IO.FileStream stream, int newWidth, int newHeight, string fileExtension)
         {
             byte[] content = new byte[stream.Length];
-            int numBytesRead = stream.Read(content, 0, content.Length);
+            stream.Read(content, 0, content.Length);
 
-            MemoryStream oldStr = new MemoryStream(content, true);
+            MemoryStream originalStream = new MemoryStream(content, true);
 
             if (fileExtension.ToLower() == ".jpg" || fileExtension.ToLower() == ".jpeg")
             {
 
                 JpegDecoder jpgDecoder = new JpegDecoder();
-                jpgDecoder.Decode(_bitmap, oldStr);
+                jpgDecoder.Decode(_bitmap, originalStream);
 
-                _bitmap.SetSource(oldStr);
+                _bitmap.SetSource(originalStream);
 
                 _img = Resize(newWidth, newHeight);
 
@@ -43,9 +43,9 @@ namespace PowerEmailMultipleImageUploader.ImageResizer
             else if (fileExtension.ToLower() == ".png")
             {
                 PngDecoder pngDecoder = new PngDecoder();
-                pngDecoder.Decode(_bitmap, oldStr);
+                pngDecoder.Decode(_bitmap, originalStream);
 
-                _bitmap.SetSource(oldStr);
+                _bitmap.SetSource(originalStream);
                 _img = Resize(newWidth, newHeight);
 
                 PngEncoder pngEncoder = new PngEncoder();
@@ -55,9 +55,9 @@ namespace PowerEmailMultipleImageUploader.ImageResizer
             else if (fileExtension.ToLower() == ".bmp")
             {
                 BmpDecoder bmpDecoder = new BmpDecoder();
-                bmpDecoder.Decode(_bitmap, oldStr);
+                bmpDecoder.Decode(_bitmap, originalStream);
 
-                _bitmap.SetSource(oldStr);
+                _bitmap.SetSource(originalStream);
                 _img = Resize(newWidth, newHeight);
 
                 BmpEncoder bmpEncoder = new BmpEncoder();
@@ -66,7 +66,7 @@ namespace PowerEmailMultipleImageUploader.ImageResizer
             }
 
             stream.Close();
-            oldStr.Close();
+            originalStream.Close();
         }
         public MemoryStream GetNewImageStream()
         {
@@ -80,8 +80,8 @@ namespace PowerEmailMultipleImageUploader.ImageResizer
                 int desWidth, desHeight;
                 float ratio = 0, horizontalFactor = 0, verticalFactor = 0;
 
-                horizontalFactor = (float)newWidth / (float)_bitmap.PixelWidth;
-                verticalFactor = (float)newHeight / (float)_bitmap.PixelHeight;
+                horizontalFactor = (float)newWidth / _bitmap.PixelWidth;
+                verticalFactor = (float)newHeight / _bitmap.PixelHeight;
 
                 if (verticalFactor < horizontalFactor)
                     ratio = verticalFactor;
